@@ -58,7 +58,7 @@ public class ScanThread {
 						
 						// Only regular files and folders reach the engine; symlinks are skipped so
 						// links cannot loop or leave the tree.
-						if (fi.IsBlockDevice == false && fi.IsCharacterDevice == false && fi.IsFIFO == false && fi.IsSymbolicLink == false && fi.IsSocket == false) {
+						if (fi.IsBlockDevice == false && fi.IsCharacterDevice == false && fi.IsFifo == false && fi.IsSymbolicLink == false && fi.IsSocket == false) {
 							
 							Console.WriteLine (file);
 							ScanEventArgs args = new ScanEventArgs (file);
@@ -67,7 +67,8 @@ public class ScanThread {
 							
 							string VirusName;
 							if (clamav.ScanFile (file, out VirusName)) {
-								store.AppendValues (file, VirusName, false);
+								// The store is shown in the dialog, so rows are added on the main loop.
+								Application.Invoke (delegate { this.store.AppendValues (file, VirusName, false); });
 							}
 						}
 					} catch (ClamAvException e) {

@@ -103,17 +103,17 @@ public class Corbicula {
 		store = new ListStore (typeof (Gdk.Pixbuf), typeof (string), typeof (string));
 		
 		// Desktop is added without checking that the folder exists.
-		store.AppendValues (new Gdk.Pixbuf (@"/usr/share/icons/gnome/24x24/filesystems/gnome-fs-desktop.png"), "Desktop", Environment.GetFolderPath (Environment.SpecialFolder.Personal) + "/Desktop");
-		store.AppendValues (new Gdk.Pixbuf (@"/usr/share/icons/gnome/24x24/filesystems/gnome-fs-home.png"), "Home Folder", Environment.GetFolderPath (Environment.SpecialFolder.Personal));
+		store.AppendValues (new Gdk.Pixbuf (@"/usr/share/icons/gnome/24x24/places/gnome-fs-desktop.png"), "Desktop", Environment.GetFolderPath (Environment.SpecialFolder.Personal) + "/Desktop");
+		store.AppendValues (new Gdk.Pixbuf (@"/usr/share/icons/gnome/24x24/places/gnome-fs-home.png"), "Home Folder", Environment.GetFolderPath (Environment.SpecialFolder.Personal));
 		
 		if (System.IO.Directory.Exists (Environment.GetFolderPath (Environment.SpecialFolder.Personal) + "/Documents") == true) { 
-			store.AppendValues (new Gdk.Pixbuf (@"/usr/share/icons/gnome/24x24/filesystems/gnome-fs-directory.png"), "Documents", Environment.GetFolderPath (Environment.SpecialFolder.Personal) + "/Documents");
+			store.AppendValues (new Gdk.Pixbuf (@"/usr/share/icons/gnome/24x24/places/gnome-fs-directory.png"), "Documents", Environment.GetFolderPath (Environment.SpecialFolder.Personal) + "/Documents");
 		}
 		
 		// One row per line of the bookmarks file, each line taken as a URI.
 		Bookmarks bookmarks = new Bookmarks ();
 		foreach (string i in bookmarks.BookmarkList) {
-				store.AppendValues (new Gdk.Pixbuf(@"/usr/share/icons/gnome/24x24/filesystems/gnome-fs-directory.png"), new Gnome.Vfs.Uri (i).ExtractShortName (), Gnome.Vfs.Uri.GetLocalPathFromUri (i));
+				store.AppendValues (new Gdk.Pixbuf(@"/usr/share/icons/gnome/24x24/places/gnome-fs-directory.png"), new Gnome.Vfs.Uri (i).ExtractShortName (), Gnome.Vfs.Uri.GetLocalPathFromUri (i));
 		}
 		
 		VolumeMonitor vm = VolumeMonitor.Get ();

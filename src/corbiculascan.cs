@@ -169,5 +169,6 @@ public class Scanning {
 	
 	private void OnHelpButtonClicked (object o, EventArgs args)
 	{
+		System.Diagnostics.Process.Start ("yelp", "");
 	}
 }
