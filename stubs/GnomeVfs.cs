@@ -57,17 +57,20 @@ namespace Gnome.Vfs {
 		public event VolumeMountedHandler VolumeMounted;
 		public event VolumeUnmountedHandler VolumeUnmounted;
 
-		List<string> Mounts, Drives;
+		List<string> Mounts = MountPoints (), Drives = BlockDevices ();
 
 		public static VolumeMonitor Get ()
 		{
 			if (Monitor == null) {
 				Monitor = new VolumeMonitor ();
-				Monitor.Mounts = MountPoints ();
-				Monitor.Drives = new List<string> (Directory.GetFileSystemEntries ("/sys/block"));
 				GLib.Timeout.Add (2000, new GLib.TimeoutHandler (Monitor.Poll));
 			}
 			return Monitor;
+		}
+
+		static List<string> BlockDevices ()
+		{
+			return new List<string> (Directory.GetFileSystemEntries ("/sys/block"));
 		}
 
 		static List<string> MountPoints ()
@@ -104,7 +107,7 @@ namespace Gnome.Vfs {
 		bool Poll ()
 		{
 			List<string> NewMounts = MountPoints ();
-			List<string> NewDrives = new List<string> (Directory.GetFileSystemEntries ("/sys/block"));
+			List<string> NewDrives = BlockDevices ();
 			if (Changed (Drives, NewDrives) && DriveConnected != null)
 				DriveConnected (this, new DriveConnectedArgs ());
 			if (Changed (NewDrives, Drives) && DriveDisconnected != null)
