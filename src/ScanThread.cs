@@ -54,7 +54,7 @@ public class ScanThread {
 			if (Path != "/dev" && Path != "/.dev" && Path != "/proc" && Path != "/sys") {
 				foreach (string file in System.IO.Directory.GetFiles (Path)) {
 					try {
-						Mono.Unix.UnixFileInfo fi = new Mono.Unix.UnixFileInfo (file);
+						Mono.Unix.UnixFileSystemInfo fi = Mono.Unix.UnixFileSystemInfo.GetFileSystemEntry (file);
 						
 						// Only regular files and folders reach the engine; symlinks are skipped so
 						// links cannot loop or leave the tree.

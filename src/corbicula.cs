@@ -124,9 +124,16 @@ public class Corbicula {
 			if ((v.IsMounted == true && Gnome.Vfs.Uri.GetLocalPathFromUri (v.ActivationUri) == "/") || new Gnome.Vfs.Uri (v.ActivationUri).ExtractDirname () == "/media") {
 				// Rows with this display name are left out of the list.
 				if (v.DisplayName != "Root Volume (2)") {
-					// The icon file name is built from the volume's icon name, so a volume whose
-					// icon has no PNG in this folder makes the Pixbuf constructor fail.
-					store.AppendValues (new Gdk.Pixbuf (@"/usr/share/icons/gnome/24x24/devices/" + v.Icon + ".png"), v.DisplayName, Gnome.Vfs.Uri.GetLocalPathFromUri (v.ActivationUri));
+					// The icon file name is built from the volume's icon name; a volume whose icon
+					// has no PNG in this folder is listed without an icon.
+					Gdk.Pixbuf Icon = null;
+					try {
+						Icon = new Gdk.Pixbuf (@"/usr/share/icons/gnome/24x24/devices/" + v.Icon + ".png");
+					} catch (GLib.GException) {
+						// do nothing
+					} finally {
+					}
+					store.AppendValues (Icon, v.DisplayName, Gnome.Vfs.Uri.GetLocalPathFromUri (v.ActivationUri));
 				}
 			}
 		}

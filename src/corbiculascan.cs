@@ -91,12 +91,12 @@ public class Scanning {
 	}
 	
 	/// <summary>
-	/// Raised on the worker thread.
+	/// Raised on the worker thread, so the button is made sensitive on the main loop.
 	/// </summary>
 	private void OnScanFinishedEvent (object o, EventArgs args)
 	{
 		Console.WriteLine ("Done!");
-		DeleteSelectedButton.Sensitive = true;
+		Application.Invoke (delegate { DeleteSelectedButton.Sensitive = true; });
 	}
 	
 	/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Gtk;
 using NUnit.Framework;
@@ -116,6 +117,7 @@ public class CorbiculaTests {
 	{
 		string Root = Tree ("depth", "top.com", "clean.txt", "a/mid.com", "a/b/deep.com");
 		ListStore store = new ListStore (typeof (string), typeof (string), typeof (bool));
+		new Mono.Unix.UnixSymbolicLinkInfo (Root + "/gone.com").CreateSymbolicLinkTo (Root + "/none");
 		ScanThread scan = new ScanThread (Root, 1, ref store);
 		List<string> Scanned = new List<string> ();
 		bool Finished = false;
@@ -137,8 +139,11 @@ public class CorbiculaTests {
 	{
 		string Root = Tree ("delete", "x.com", "y.com");
 		ListStore store = new ListStore (typeof (string), typeof (string), typeof (bool));
-		new Scanning (Root, ref store);
+		Scanning scan = new Scanning (Root, ref store);
 		Button Delete = (Button) Find ("DeleteSelectedButton");
+		// The worker only queues the button's change; the main loop makes it.
+		((Thread) typeof (Scanning).GetField ("t", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (scan)).Join ();
+		Assert.IsFalse (Delete.Sensitive);
 		RunUntil (delegate { return Delete.Sensitive && store.IterNChildren () == 2; });
 		TreeIter iter;
 		store.GetIterFirst (out iter);
