@@ -20,7 +20,7 @@ public class Preferences {
 		
 		config = new Config ();
 		
-		RecursionDepthSpinButton.Value = (double)config.RecursionDepth;
+		RecursionDepthSpinButton.Value = config.RecursionDepth;
 	}
 		
 	public void OnRecursionDepthSpinButtonChanged (object o, EventArgs args)

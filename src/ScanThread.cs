@@ -32,8 +32,7 @@ public class ScanThread {
 	{
 		ScanPath (Path, Depth, ref store);
 		
-		EventArgs args = new EventArgs();
-		ScanFinishedEvent (this, args);
+		ScanFinishedEvent (this, new EventArgs ());
 	}
 	
 	/// <summary>
@@ -61,9 +60,8 @@ public class ScanThread {
 						if (fi.IsBlockDevice == false && fi.IsCharacterDevice == false && fi.IsFifo == false && fi.IsSymbolicLink == false && fi.IsSocket == false) {
 							
 							Console.WriteLine (file);
-							ScanEventArgs args = new ScanEventArgs (file);
 							// Raised before the scan so the label shows the file being worked on.
-							ScanEvent (this, args);
+							ScanEvent (this, new ScanEventArgs (file));
 							
 							string VirusName;
 							if (clamav.ScanFile (file, out VirusName)) {

@@ -178,7 +178,7 @@ public class Corbicula {
 		if (ScanTargetTreeView.Selection.GetSelected (out model, out iter)) {
 			ListStore lstore = new ListStore (typeof (string), typeof (string), typeof (bool));
 			// Column 2 of the target row is the local path.
-			Scanning scan = new Scanning ((string)model.GetValue (iter, 2), ref lstore);
+			new Scanning ((string)model.GetValue (iter, 2), ref lstore);
 		}
 	}
 	
