@@ -66,11 +66,11 @@ public class Corbicula {
 		TargetColumn.AddAttribute (TargetRenderer, "text", 1);
 		ScanTargetTreeView.AppendColumn (TargetColumn);
 		
-		Config gconf = new Config ();
+		Config config = new Config ();
 		
 		// Column 2 always holds the local path; it is only shown when the ShowUnixPath setting is
 		// on, but the scan reads it either way.
-		if (gconf.ShowUnixPath == true) {
+		if (config.ShowUnixPath == true) {
 			TreeViewColumn WhereColumn = new TreeViewColumn ();
 			CellRenderer WhereRenderer = new CellRendererText ();
 			WhereColumn.Title = "Where";
@@ -112,8 +112,8 @@ public class Corbicula {
 		
 		// One row per line of the bookmarks file, each line taken as a URI.
 		Bookmarks bookmarks = new Bookmarks ();
-		foreach (string i in bookmarks.BookmarkList) {
-				store.AppendValues (new Gdk.Pixbuf(@"/usr/share/icons/gnome/24x24/places/gnome-fs-directory.png"), new Gnome.Vfs.Uri (i).ExtractShortName (), Gnome.Vfs.Uri.GetLocalPathFromUri (i));
+		foreach (string bookmark in bookmarks.BookmarkList) {
+				store.AppendValues (new Gdk.Pixbuf(@"/usr/share/icons/gnome/24x24/places/gnome-fs-directory.png"), new Gnome.Vfs.Uri (bookmark).ExtractShortName (), Gnome.Vfs.Uri.GetLocalPathFromUri (bookmark));
 		}
 		
 		VolumeMonitor vm = VolumeMonitor.Get ();

@@ -78,8 +78,8 @@ public class Scanning {
 		ResultsTreeView.Model = store;
 		this.store = store;
 		
-		Config gconf = new Config ();
-		int depth = gconf.RecursionDepth;
+		Config config = new Config ();
+		int depth = config.RecursionDepth;
 		
 		// Depth comes from settings, default 32; 0 scans only the top folder's files.
 		ScanThread scanThread = new ScanThread (Path, depth, ref store);
