@@ -6,11 +6,11 @@ namespace ClamAv {
 	//
 	// Used to limit the scope of files scanned
 	//
+	/// <summary>
+	/// Sequential layout so the fields line up with the native limits struct passed by ref to
+	/// cl_scanfile.
+	/// </summary>
 	[StructLayout (LayoutKind.Sequential)] public struct ClamAvLimits {
-		/// <summary>
-		/// Sequential layout so the fields line up with the native limits struct passed by ref to
-		/// cl_scanfile.
-		/// </summary>
 		public uint MaximumRecursionLevel;
 		public uint MaximumFiles;
 		public uint MaximumRatio;
@@ -21,10 +21,10 @@ namespace ClamAv {
 	//
 	// Option constants for cl_scanfile()
 	//
+	/// <summary>
+	/// Bit flags; combine with |. ScanRaw is zero and adds nothing.
+	/// </summary>
 	public enum ScanOptions : uint {
-		/// <summary>
-		/// Bit flags; combine with |. ScanRaw is zero and adds nothing.
-		/// </summary>
 		ScanRaw = 0x00000,
 		ScanArchive = 0x00001,
 		ScanMail = 0x00002,
