@@ -76,19 +76,19 @@ namespace ClamAv {
 		//
 		// Database and other errors
 		//
-		const int CL_ETMPFILE		= -(1);
-		const int CL_EFSYNC		= -(2);
-		const int CL_EMEM		= -(3);
-		const int CL_EOPEN		= -(4);
-		const int CL_EMALFDB		= -(5);
-		const int CL_EPATSHORT		= -(6);
-		const int CL_ETMPDIR		= -(7);
-		const int CL_ECVD		= -(8);
-		const int CL_ECVDEXTR		= -(9);
-		const int CL_EMD5		= -(10);
-		const int CL_EDSIG		= -(11);
-		const int CL_EIO		= -(12);
-		const int CL_EFORMAT		= -(13);
+		const int CL_ETMPFILE		= -1;
+		const int CL_EFSYNC		= -2;
+		const int CL_EMEM		= -3;
+		const int CL_EOPEN		= -4;
+		const int CL_EMALFDB		= -5;
+		const int CL_EPATSHORT		= -6;
+		const int CL_ETMPDIR		= -7;
+		const int CL_ECVD		= -8;
+		const int CL_ECVDEXTR		= -9;
+		const int CL_EMD5		= -10;
+		const int CL_EDSIG		= -11;
+		const int CL_EIO		= -12;
+		const int CL_EFORMAT		= -13;
 
 		//
 		// Library imports
