@@ -131,7 +131,6 @@ namespace ClamAv {
 			Limits.MaximumFiles = 1000;
 			Limits.MaximumRatio = 200;
 			Limits.ArchiveMemoryLimit = 0;
-			// 10485760 is 10 × 1024 × 1024 bytes.
 			Limits.MaximumFileSize = 10485760; // 10MB
 
 			// Archives, mail, OLE2, HTML and PE files are unpacked and scanned.
